@@ -7,12 +7,12 @@ namespace Demo
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Media;
 
-    using Demo.FirstPart;
-    using Demo.SecondPart;
-    using Demo.TankRoaming;
-    using Demo.Metro;
-    using Demo.LastVertice;
-    using Demo.LastTiles;
+    using global::Demo.FirstPart;
+    using global::Demo.SecondPart;
+    using global::Demo.TankRoaming;
+    using global::Demo.Metro;
+    using global::Demo.LastVertice;
+    using global::Demo.LastTiles;
 
     public class Demo : Microsoft.Xna.Framework.Game
     {
@@ -24,7 +24,7 @@ namespace Demo
 
         // Demo parts
         TileDrawer _tileDrawer;
-        TestSegment _testSegment;
+        SecondPart.TestSegment _testSegment;
         Verticepart _verticePart;
         TankPart _tankPart;
         MetroPart _metroPart;

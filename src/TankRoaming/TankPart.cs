@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using CyteVo;
+using Demo.LastVertice;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Input;
 
@@ -298,135 +298,135 @@ namespace Demo.TankRoaming
 				// The camera cuts are cumulative: each threshold passed adds its offset on top of
 				// all earlier ones, so changing one shift moves every later shot too.
 				Camera.LookAt = lookatWhereTankIs;
-                if (Demo.Demo._elapsedTime.TotalSeconds>44.7f)
+                if (Demo._elapsedTime.TotalSeconds>44.7f)
                 {
                     tcamr.Z-=1000;
                     tcamr.X-=30;
                     tcamr.Y+=30;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>44.9f)
+                if (Demo._elapsedTime.TotalSeconds>44.9f)
                 {
                     tcamr.Z-=2000;
                     tcamr.X-=30;
                     tcamr.Y+=30;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>45.1f)
+                if (Demo._elapsedTime.TotalSeconds>45.1f)
                 {
                     tcamr.Z+=3000;
                     tcamr.X-=30;
                     tcamr.Y+=30;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>47.45f)
+                if (Demo._elapsedTime.TotalSeconds>47.45f)
                 {
                     tcamr.Z+=1000;
                     tcamr.X-=300;
                     tcamr.Y+= 30;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>47.65f)
+                if (Demo._elapsedTime.TotalSeconds>47.65f)
                 {
                     tcamr.Z-=100;
                     tcamr.X-=300;
                     tcamr.Y+=30;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>48.7f)
+                if (Demo._elapsedTime.TotalSeconds>48.7f)
                 {
                     tcamr.Z-=300;
                     tcamr.X+=200;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>49.0f)
+                if (Demo._elapsedTime.TotalSeconds>49.0f)
                 {
                     tcamr.Z-=500;
                     tcamr.X+=600;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>52.7f)
+                if (Demo._elapsedTime.TotalSeconds>52.7f)
                 {
                     tcamr.Z-=500;
                     tcamr.X+=600;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>52.9f)
+                if (Demo._elapsedTime.TotalSeconds>52.9f)
                 {
                     tcamr.Z-=00;
                     tcamr.X-=1200;
                     tcamr.Y+= 000;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>55)
+                if (Demo._elapsedTime.TotalSeconds>55)
                 {
                     tcamr.Z-=500;
                     tcamr.X+=600;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>55.2)
+                if (Demo._elapsedTime.TotalSeconds>55.2)
                 {
                     tcamr.Z-=500;
                     tcamr.X-=600;
                     tcamr.Y-=300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>55.4)
+                if (Demo._elapsedTime.TotalSeconds>55.4)
                 {
                     tcamr.Z-=500;
                     tcamr.X-=600;
                     tcamr.Y-=300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>56.7)
+                if (Demo._elapsedTime.TotalSeconds>56.7)
                 {
                     tcamr.Z-=500;
                     tcamr.X+=600;
                     tcamr.Y-=300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>56.9)
+                if (Demo._elapsedTime.TotalSeconds>56.9)
                 {
                     tcamr.Z-=500;
                     tcamr.X-=600;
                     tcamr.Y-=300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>57.1)
+                if (Demo._elapsedTime.TotalSeconds>57.1)
                 {
                     tcamr.Z-=2500;
                     tcamr.X-=600;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>58.9)
+                if (Demo._elapsedTime.TotalSeconds>58.9)
                 {
                     tcamr.Z-=2000;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>59.1)
+                if (Demo._elapsedTime.TotalSeconds>59.1)
                 {
                     tcamr.Z-=2000;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>59.2)
+                if (Demo._elapsedTime.TotalSeconds>59.2)
                 {
                     tcamr.Z+=2000;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>59.3)
+                if (Demo._elapsedTime.TotalSeconds>59.3)
                 {
                     tcamr.Z+=2000;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>59.6)
+                if (Demo._elapsedTime.TotalSeconds>59.6)
                 {
                     tcamr.Z+=2000;
                     tcamr.X-=600;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>59.8)
+                if (Demo._elapsedTime.TotalSeconds>59.8)
                 {
                     tcamr.Z+=2000;
                     tcamr.X-=600;
                     tcamr.Y+= 300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>60.1)
+                if (Demo._elapsedTime.TotalSeconds>60.1)
                 {
                     tcamr.Z-=2000;
                     tcamr.X+=600;
                     tcamr.Y-=300;
                 }
-                if (Demo.Demo._elapsedTime.TotalSeconds>60.2)
+                if (Demo._elapsedTime.TotalSeconds>60.2)
                 {
                     tcamr.Z-=2000;
                     tcamr.X-=600;
@@ -437,14 +437,14 @@ namespace Demo.TankRoaming
                 // While the beat is active the ground colour is brightened in proportion to
                 // beatPhase; the first frame after it ends restores the base colour once, instead
                 // of rewriting all 120000 vertices every frame.
-                if (Demo.Demo.musicUp && !updated || Demo.Demo.beatPhase>0)
+                if (Demo.musicUp && !updated || Demo.beatPhase>0)
                 {
                     updated = true;    
             		Camera.Position = tcamr;
 
                     // With beatPhase 1 the colour becomes (217, 164, 4), up from the base (166,
                     // 93, 3).
-                    Color cb = Color.FromNonPremultiplied((int)(166 + Demo.Demo.beatPhase * 51), (int)(93 + Demo.Demo.beatPhase * 71), (int)(3 + Demo.Demo.beatPhase * 1), 255);
+                    Color cb = Color.FromNonPremultiplied((int)(166 + Demo.beatPhase * 51), (int)(93 + Demo.beatPhase * 71), (int)(3 + Demo.beatPhase * 1), 255);
 
                   for(int t=0;t<vertices.Length;t++)
                       {

@@ -1,0 +1,2 @@
+using var game = new Demo.Demo();
+game.Run();
