@@ -118,7 +118,7 @@ namespace Demo.LastTiles
             {
                 Rectangle src = this.BackSourceRect;
 
-                Vector2 origin = new Vector2(this._frontTexture.Width / 2, 0);
+                Vector2 origin = new Vector2(src.Width / 2, 0);
 
                 // Width scales with FlippingScale. Position is offset by the origin so the tile
                 // narrows about its vertical centre line.
