@@ -54,13 +54,8 @@ namespace DemoTests
                     Assert.False(map(240, 10));
                 }
             }
-            Assert.InRange(time(frame), 20.5, 20.6);
+            Assert.InRange(DemoFixture.At(frame).TotalGameTime.TotalSeconds, 20.5, 20.6);
             Assert.All(screen, c => Assert.True(c.R + c.G + c.B < 30, "not faded out"));
-        }
-
-        private static double time(int frame)
-        {
-            return DemoFixture.At(frame).TotalGameTime.TotalSeconds;
         }
     }
 }
