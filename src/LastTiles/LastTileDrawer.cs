@@ -202,7 +202,7 @@ namespace Demo.LastTiles
                 // The eased value runs from 255 down to 0 over 600 ms and can go negative
                 // afterwards, hence the clamp. Alpha is 255 minus it, so the overlay goes from
                 // transparent white to opaque black.
-                var col = Linear.EaseInOut(_fadetoblackTime, 255, -255, 600f);
+                var col = (int)Linear.EaseInOut(_fadetoblackTime, 255, -255, 600f);
 
                 col = Math.Max(0,col);
                 spriteBatch.Draw(_blackTexture, new Rectangle(0, 0, 800, 480), new Color(col, col, col, 255-col));

@@ -30,7 +30,7 @@ namespace DemoTests
                 tiles.Update(time);
                 Assert.True(tiles.Finished == (frame == 616) || frame == 615, "finished at " + time.TotalGameTime);
                 tiles.Draw(time);
-                if (frame == 200 || frame == 220 || frame == 250 || frame == 615)
+                if (frame == 200 || frame == 220 || frame == 250 || frame == 594 || frame == 615)
                 {
                     pixels = DemoFixture.Pixels(tiles.RenderTarget);
                 }
@@ -48,6 +48,11 @@ namespace DemoTests
                 if (frame == 250)
                 {
                     Assert.Equal(new Color(27, 161, 226), at(95));
+                }
+                if (frame == 594)
+                {
+                    // About 300 ms into the fade the credit tile is darkened, not yet black.
+                    Assert.InRange(at(95).B, 1, 225);
                 }
             }
             Assert.All(pixels, c => Assert.Equal(Color.Black, c));
