@@ -48,7 +48,7 @@ namespace Demo
             };
         public static int lastTick = 0;
         public static int offsetAfterFirst = 0;
-        int soundIndex = 0;
+        int soundIndex = -1;
 
         public Demo()
         {

@@ -92,6 +92,8 @@ namespace Demo
                     if (effect != null)
                     {
                         _bgE = effect;
+                        if (_bgSe != null)
+                            _bgSe.Dispose();
                         _bgSe = _bgE.CreateInstance();
                         _bgSe.IsLooped = true;
                         // While muted the instance is kept but not played, so unmuting can restart
@@ -137,7 +139,8 @@ namespace Demo
 
         public void PlayEffect(SoundEffect effect)
         {
-            effect.Play(GlobalFxVolume, 0.0f, 0.0f); 
+            if (!_isFxMuted)
+                effect.Play(GlobalFxVolume, 0.0f, 0.0f); 
         }
 
         private bool _isBackgroundMusicMuted = false;

@@ -123,13 +123,15 @@ namespace Demo.FirstPart
                 {
                     if (pick % 2 == 0)
                     {
-                        // Additive blending needs a new batch. It is restarted with default
-                        // settings afterwards so the caller's Begin/End pairing still holds.
+                        // Additive blending needs a new batch. It is restarted afterwards with the
+                        // blend state that the caller's batch leaves on the device at End, so the
+                        // caller's Begin/End pairing and blending still hold.
                         spriteBatch.End();
+                        var blendState = spriteBatch.GraphicsDevice.BlendState;
                         spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                         spriteBatch.Draw(_visibleTexture, destRectangle, sourceRect, Color.FromNonPremultiplied(255, 255, 255, 180), 0f, origin, SpriteEffects.None, 0f);
                         spriteBatch.End();
-                        spriteBatch.Begin();
+                        spriteBatch.Begin(SpriteSortMode.Deferred, blendState);
                     }
                 }
             }
@@ -142,10 +144,11 @@ namespace Demo.FirstPart
                     if (pick % 2 == 0)
                     {
                         spriteBatch.End();
+                        var blendState = spriteBatch.GraphicsDevice.BlendState;
                         spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                         spriteBatch.Draw(_visibleTexture, Vector2.Add(Position, origin), null, Color.White, 0f, origin, new Vector2(FlippingScale, 1f), SpriteEffects.None, 0f);
                         spriteBatch.End();
-                        spriteBatch.Begin();
+                        spriteBatch.Begin(SpriteSortMode.Deferred, blendState);
                     }
                 }
             }

@@ -154,8 +154,8 @@ namespace Demo.LastTiles
 
                 // Y eases from 116 to 0 and height from 116 to 10 over 600 ms, so the strip of the
                 // previous scene slides up and narrows to a 10-pixel band.
-                _upperRectangle.Y = (int)Quintic.EaseIn((float)_bordershowtime.TotalMilliseconds, 116, -116, 600f);
-                _upperRectangle.Height = (int)Quintic.EaseIn((float)_bordershowtime.TotalMilliseconds, 116, -106, 600f);
+                _upperRectangle.Y = (int)Quintic.EaseIn(Math.Min((float)_bordershowtime.TotalMilliseconds, 600f), 116, -116, 600f);
+                _upperRectangle.Height = (int)Quintic.EaseIn(Math.Min((float)_bordershowtime.TotalMilliseconds, 600f), 116, -106, 600f);
             }
 
 

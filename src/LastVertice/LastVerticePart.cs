@@ -112,7 +112,7 @@ namespace Demo.LastVertice
             projection = Matrix.CreatePerspectiveFieldOfView(fieldOfView, aspectRatio, nearClip, farClip);
             cw = 800;
             ch = 480;
-             ratio =  cw / ch;
+             ratio =  (float)cw / ch;
 
 
 

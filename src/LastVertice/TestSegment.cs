@@ -48,7 +48,9 @@ namespace Demo.LastVertice
 
         public override void Update(GameTime gameTime)
         {
-            // A new texture is created here rather than refilling the one from Initialize.
+            // A new texture is created here rather than refilling the one from Initialize; the
+            // previous one is disposed.
+            _testTexture.Dispose();
             _testTexture = new Texture2D(GraphicsDevice, 80, 48);
             var colors = new Color[80 * 48];
             for (int index = 0; index < 80 * 48; index++)

@@ -261,7 +261,7 @@ namespace Demo.Metro
                 mapLocation.Y = previousLoc.Y;
 
                 mapOrigin = -mapLocation + new Vector2(400, 240);
-                mapRotation = targetRot;
+                mapRotation = previousRot;
             }
 
             _camera.Update(gameTime);

@@ -44,7 +44,9 @@ namespace Demo.SecondPart
 
         public override void Update(GameTime gameTime)
         {
-            // A fresh texture of new noise is built every frame. ElapsedTime is not advanced here.
+            // A fresh texture of new noise is built every frame, and the last one disposed.
+            // ElapsedTime is not advanced here.
+            _testTexture.Dispose();
             _testTexture = new Texture2D(GraphicsDevice, 80, 48);
 
             var col = new Color[80 * 48];

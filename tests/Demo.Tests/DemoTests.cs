@@ -50,20 +50,19 @@ namespace DemoTests
             {
                 Assert.Equal(Math.Max(0, 1 - 8 * k / 30f), frames[pulses[0] + k].BeatPhase, 4);
             }
-            // The first pass pulses on the first frame inside each window after the first, odd
-            // windows up.
-            for (int window = 1; window < sync.Length - 1; window++)
+            // The first pass pulses on the first frame inside each window, odd windows up.
+            for (int window = 0; window < sync.Length - 1; window++)
             {
-                Assert.InRange(since(pulses[window - 1]) - sync[window], 0, 34);
-                Assert.Equal(window % 2 == 1, frames[pulses[window - 1]].MusicUp);
+                Assert.InRange(since(pulses[window]) - sync[window], 0, 34);
+                Assert.Equal(window % 2 == 1, frames[pulses[window]].MusicUp);
             }
             // Past the last entry the table starts again, without its leading 1020 ms.
-            double restart = since(pulses[sync.Length - 2]);
+            double restart = since(pulses[sync.Length - 1]);
             Assert.InRange(restart - sync[sync.Length - 1], 0, 68);
             for (int window = 0; window < sync.Length - 1; window++)
             {
-                Assert.InRange(since(pulses[sync.Length - 2 + window]) - restart - (sync[window] - sync[0]), -34, 34);
-                Assert.Equal(window % 2 == 1, frames[pulses[sync.Length - 2 + window]].MusicUp);
+                Assert.InRange(since(pulses[sync.Length - 1 + window]) - restart - (sync[window] - sync[0]), -34, 34);
+                Assert.Equal(window % 2 == 1, frames[pulses[sync.Length - 1 + window]].MusicUp);
             }
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Demo;
 using Xunit;
 
@@ -33,8 +35,11 @@ namespace DemoTests
                 return DemoFixture.Pixels(target);
             };
             var first = frame(1);
+            var firstTexture = (Texture2D)type.GetField("_testTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(noise);
             var second = frame(2);
             Assert.DoesNotContain(Color.White, first);
+            // Each frame's texture is released when the next one is made.
+            Assert.True(firstTexture.IsDisposed);
             Assert.True(first.Zip(second, (a, b) => a != b).Count(changed => changed) > first.Length / 2, "the noise did not change");
         }
     }

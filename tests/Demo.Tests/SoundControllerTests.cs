@@ -17,7 +17,7 @@ namespace DemoTests
         }
 
         [Fact]
-        public void BackgroundMusicPlaysStopsMutesAndUnmutesAndEffectsPlayAtTheGlobalVolume()
+        public void BackgroundMusicPlaysStopsMutesAndUnmutesAndEffectsPlayAtTheGlobalVolumeUnlessMuted()
         {
             var music = _fixture.Demo.Content.Load<SoundEffect>("drumnbass_v2");
             var sound = new SoundController();
@@ -34,9 +34,11 @@ namespace DemoTests
             // While muted the track is kept but not played; unmuting plays it.
             sound.MuteBackgroundMusic();
             sound.PlayBackgroundMusic(music);
-            Assert.Equal(SoundState.Stopped, track().State);
+            var unplayed = track();
+            Assert.Equal(SoundState.Stopped, unplayed.State);
             sound.UnMuteBackgroundMusic();
             Assert.Equal(SoundState.Playing, track().State);
+            Assert.True(unplayed.IsDisposed);
             sound.MuteBackgroundMusic();
             Assert.Null(track());
 
@@ -45,6 +47,9 @@ namespace DemoTests
             // A volume the sound card cannot take shows that the global one is used.
             sound.GlobalFxVolume = 2;
             Assert.Throws<ArgumentOutOfRangeException>(() => sound.PlayEffect(music));
+            // Muted effects are not played at all.
+            sound.IsFxMuted = true;
+            sound.PlayEffect(music);
         }
     }
 }
